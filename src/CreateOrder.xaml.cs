@@ -1,3 +1,4 @@
+using JSON.GTA.API.Contract;
 using JSON.GTA.ControlLibrary;
 using JSON.GTA.Utilities;
 using System;
@@ -92,8 +93,7 @@ namespace JSON.GTA.Logistics.SelreLix
 
         private void RemoveSingle_Click(object sender, RoutedEventArgs e)
         {
-            // This removal is confirmed with the same prompt that the reset button uses.
-            if (ControlLibrary.MessageBoxHelper.Confirm(Confirms.ResetCurrentItem))
+            if (ControlLibrary.MessageBoxHelper.Confirm(Confirms.RemoveCurrentItem))
             {
                 Order source = (Order)((Button)sender).DataContext;
                 _viewModels.Orders.Remove(source);
@@ -184,9 +184,8 @@ namespace JSON.GTA.Logistics.SelreLix
         {
             string type = ((MenuItem)e.OriginalSource).Tag as string;
             double value = 0;
-            // The format string has no placeholder, so the operation name from Converter is not
-            // shown in the prompt.
-            if (InputDialog.ShowInputDialog(string.Format("统一设置报关价：", Converter(type)), ref value))
+            // The prompt names the operation from Converter.
+            if (InputDialog.ShowInputDialog(string.Format("统一设置报关价（{0}）：", Converter(type)), ref value))
             {
                 foreach (Order item in _viewModels.Orders)
                 {
@@ -204,7 +203,7 @@ namespace JSON.GTA.Logistics.SelreLix
         {
             string type = ((MenuItem)e.OriginalSource).Tag as string;
             int value = 0;
-            if (InputDialog.ShowInputDialog(string.Format("统一设置数量：", Converter(type)), ref value))
+            if (InputDialog.ShowInputDialog(string.Format("统一设置数量（{0}）：", Converter(type)), ref value))
             {
                 foreach (Order item in _viewModels.Orders)
                 {
@@ -244,17 +243,13 @@ namespace JSON.GTA.Logistics.SelreLix
                 case "Multiply":
                     return Math.Round(source * value, disits);
                 case "Divide":
-                    // Floating-point division by zero does not throw, so this catch is never
-                    // reached for a zero divisor. Dividing by 0 yields Infinity or NaN, and
-                    // Math.Round passes either through unchanged.
-                    try
-                    {
-                        return Math.Round(source / value, disits);
-                    }
-                    catch
+                    // Floating-point division by zero does not throw, so a zero divisor is checked
+                    // here and keeps the source, as the integer form does.
+                    if (value == 0)
                     {
                         return source;
                     }
+                    return Math.Round(source / value, disits);
                 case "Replace":
                     return value;
                 default:
@@ -317,7 +312,7 @@ namespace JSON.GTA.Logistics.SelreLix
         {
             string type = ((MenuItem)e.OriginalSource).Tag as string;
             double value = 0;
-            if (InputDialog.ShowInputDialog(string.Format("统一设置报关重量：", Converter(type)), ref value))
+            if (InputDialog.ShowInputDialog(string.Format("统一设置报关重量（{0}）：", Converter(type)), ref value))
             {
                 foreach (Order item in _viewModels.Orders)
                 {

@@ -58,7 +58,7 @@ namespace JSON.GTA.Logistics.SelreLix
             this.Reset();
         }
 
-        public void Reset()
+        public virtual void Reset()
         {
             this.NUM = Source.Number;
             this.Receiver = Source.Receiver.Name;

@@ -133,9 +133,8 @@ namespace JSON.GTA.Logistics.SelreLix
                         saveFileDlg.DefaultExt = "*.pdf";
                         saveFileDlg.Filter = "txt files(*.pdf)|*.pdf";
                         saveFileDlg.RestoreDirectory = true;
-                        // The default file name is the local time to the second; hh is a 12-hour
-                        // clock, so morning and evening names can collide.
-                        saveFileDlg.FileName = DateTime.Now.ToString("yyyyMMddhhmmss");
+                        // The default file name is the local time to the second, on a 24-hour clock.
+                        saveFileDlg.FileName = DateTime.Now.ToString("yyyyMMddHHmmss");
                         if (saveFileDlg.ShowDialog() == true)
                         {
                             using (var fs = new System.IO.FileStream(saveFileDlg.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write))
