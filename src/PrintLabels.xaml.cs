@@ -20,7 +20,7 @@ namespace JSON.GTA.Logistics.SelreLix
 
         private string[] TrcArray;
         /// <summary>
-        /// A null array leaves TrcArray unset, and GetJosnStr later enumerates it.
+        /// A null array leaves TrcArray unset; GetJosnStr then throws inside Build_Click's try.
         /// </summary>
         public PrintLabels(string[] strArray)
         {
@@ -100,9 +100,11 @@ namespace JSON.GTA.Logistics.SelreLix
             {
                 strBuilder.Append("\"" + item + "\",");
             }
-            // Drops the trailing comma after the last tracking number; with an empty array it
-            // removes the opening bracket instead.
-            strBuilder.Remove(strBuilder.Length - 1, 1);
+            // Drops the trailing comma after the last tracking number; an empty array has none.
+            if (TrcArray.Length > 0)
+            {
+                strBuilder.Remove(strBuilder.Length - 1, 1);
+            }
 
             strBuilder.Append("]");
             strBuilder.Append("}");
@@ -116,11 +118,12 @@ namespace JSON.GTA.Logistics.SelreLix
         /// <param name="e"></param>
         private void Build_Click(object sender, RoutedEventArgs e)
         {
-            string[] datas = Helper.GetClientAccount();
-            long timestamp = Helper.ToTimestamp();
-            string jsonstr = GetJosnStr(timestamp, datas);
             try
             {
+                // Inside the try, so that no account, no label size or no numbers is reported.
+                string[] datas = Helper.GetClientAccount();
+                long timestamp = Helper.ToTimestamp();
+                string jsonstr = GetJosnStr(timestamp, datas);
                 using (WebClient wc = new WebClient())
                 {
                     wc.Headers.Add("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
