@@ -11,7 +11,7 @@ using System.Windows.Controls;
 namespace JSON.GTA.Logistics.SelreLix
 {
     /// <summary>
-    /// CreateOrders.xaml 的交互逻辑
+    /// CreateOrder.xaml 的交互逻辑
     /// </summary>
     public partial class CreateOrder : BaseWindow
     {
@@ -229,19 +229,19 @@ namespace JSON.GTA.Logistics.SelreLix
         /// <summary>
         /// Applies a bulk edit to a double. The type string comes from the menu item Tag and must
         /// be "Add", "Subtract", "Multiply", "Divide" or "Replace"; anything else, including null,
-        /// returns source unchanged. Results are rounded to disits places, e.g. Multiply 12.345 by
+        /// returns source unchanged. Results are rounded to digits places, e.g. Multiply 12.345 by
         /// 2 gives 24.69.
         /// </summary>
-        private double Calc(double source, double value, string type, int disits = 2)
+        private double Calc(double source, double value, string type, int digits = 2)
         {
             switch (type)
             {
                 case "Add":
-                    return Math.Round(source + value, disits);
+                    return Math.Round(source + value, digits);
                 case "Subtract":
-                    return Math.Round(source - value, disits);
+                    return Math.Round(source - value, digits);
                 case "Multiply":
-                    return Math.Round(source * value, disits);
+                    return Math.Round(source * value, digits);
                 case "Divide":
                     // Floating-point division by zero does not throw, so a zero divisor is checked
                     // here and keeps the source, as the integer form does.
@@ -249,7 +249,7 @@ namespace JSON.GTA.Logistics.SelreLix
                     {
                         return source;
                     }
-                    return Math.Round(source / value, disits);
+                    return Math.Round(source / value, digits);
                 case "Replace":
                     return value;
                 default:
@@ -386,7 +386,7 @@ namespace JSON.GTA.Logistics.SelreLix
             }
         }
 
-        private void Eixt_Click(object sender, RoutedEventArgs e)
+        private void Exit_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }

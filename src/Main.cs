@@ -570,7 +570,7 @@ namespace JSON.GTA.Logistics.SelreLix
                 {
                     long timestamp = Helper.ToTimestamp();
                     string[] datas = Helper.GetClientAccount();
-                    string jsonstr = GetJosnStr(timestamp, datas, package.TrackingNumber);
+                    string jsonstr = GetJsonStr(timestamp, datas, package.TrackingNumber);
                     string json = null;
                     try
                     {
@@ -631,10 +631,10 @@ namespace JSON.GTA.Logistics.SelreLix
         }
 
         /// <summary>
-        /// 获取Josn登陆字符串
+        /// 获取Json登陆字符串
         /// </summary>
         /// <returns></returns>
-        private string GetJosnStr(long timestamp, string[] datas, string orderId)
+        private string GetJsonStr(long timestamp, string[] datas, string orderId)
         {
             // The signature is MD5 over id + timestamp + key concatenated as text, e.g. id "12",
             // timestamp 1700 and key "k" hash "121700k".

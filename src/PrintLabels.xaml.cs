@@ -20,7 +20,7 @@ namespace JSON.GTA.Logistics.SelreLix
 
         private string[] TrcArray;
         /// <summary>
-        /// A null array leaves TrcArray unset; GetJosnStr then throws inside Build_Click's try.
+        /// A null array leaves TrcArray unset; GetJsonStr then throws inside Build_Click's try.
         /// </summary>
         public PrintLabels(string[] strArray)
         {
@@ -79,10 +79,10 @@ namespace JSON.GTA.Logistics.SelreLix
 
 
         /// <summary>
-        /// 获取Josn登陆字符串
+        /// 获取Json登陆字符串
         /// </summary>
         /// <returns></returns>
-        private string GetJosnStr(long timestamp, string[] datas)
+        private string GetJsonStr(long timestamp, string[] datas)
         {
             string MD5 = Helper.GenMD5(datas[0] + timestamp + datas[1], Encoding.UTF8);
             StringBuilder strBuilder = new StringBuilder();
@@ -123,7 +123,7 @@ namespace JSON.GTA.Logistics.SelreLix
                 // Inside the try, so that no account, no label size or no numbers is reported.
                 string[] datas = Helper.GetClientAccount();
                 long timestamp = Helper.ToTimestamp();
-                string jsonstr = GetJosnStr(timestamp, datas);
+                string jsonstr = GetJsonStr(timestamp, datas);
                 using (WebClient wc = new WebClient())
                 {
                     wc.Headers.Add("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
