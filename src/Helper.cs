@@ -21,7 +21,7 @@ namespace JSON.GTA.Logistics.SelreLix
 
         public const string doApp = "http://{0}/doApp";
         public const string printTypeUri = "http://{0}/labelTypes?r={1}";
-        public const string printTypeUri2 = "http://{0}/getLabel";
+        public const string printLabelUri = "http://{0}/getLabel";
 
         public static long ToTimestamp()
         {

@@ -569,8 +569,8 @@ namespace JSON.GTA.Logistics.SelreLix
                 using (WebClient wc = new WebClient())
                 {
                     long timestamp = Helper.ToTimestamp();
-                    string[] datas = Helper.GetClientAccount();
-                    string jsonstr = GetJsonStr(timestamp, datas, package.TrackingNumber);
+                    string[] account = Helper.GetClientAccount();
+                    string jsonstr = GetJsonStr(timestamp, account, package.TrackingNumber);
                     string json = null;
                     try
                     {
@@ -634,14 +634,14 @@ namespace JSON.GTA.Logistics.SelreLix
         /// 获取Json登陆字符串
         /// </summary>
         /// <returns></returns>
-        private string GetJsonStr(long timestamp, string[] datas, string orderId)
+        private string GetJsonStr(long timestamp, string[] account, string orderId)
         {
             // The signature is MD5 over id + timestamp + key concatenated as text, e.g. id "12",
             // timestamp 1700 and key "k" hash "121700k".
-            string MD5 = Helper.GenMD5(datas[0] + timestamp + datas[1], Encoding.UTF8);
+            string MD5 = Helper.GenMD5(account[0] + timestamp + account[1], Encoding.UTF8);
             StringBuilder strBuilder = new StringBuilder();
             strBuilder.Append("{\"RequestName\":\"RecList\",");
-            strBuilder.Append("\"icID\":" + datas[0] + ",");
+            strBuilder.Append("\"icID\":" + account[0] + ",");
             strBuilder.Append("\"TimeStamp\":" + timestamp + ",");
             strBuilder.Append("\"MD5\":\"" + MD5 + "\",");
             // Requests only page 1 with up to 100 records for this one tracking number.

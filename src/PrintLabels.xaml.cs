@@ -82,12 +82,12 @@ namespace JSON.GTA.Logistics.SelreLix
         /// 获取Json登陆字符串
         /// </summary>
         /// <returns></returns>
-        private string GetJsonStr(long timestamp, string[] datas)
+        private string GetJsonStr(long timestamp, string[] account)
         {
-            string MD5 = Helper.GenMD5(datas[0] + timestamp + datas[1], Encoding.UTF8);
+            string MD5 = Helper.GenMD5(account[0] + timestamp + account[1], Encoding.UTF8);
             StringBuilder strBuilder = new StringBuilder();
             strBuilder.Append("{\"RequestName\":\"sGetLabel\",");
-            strBuilder.Append("\"icID\":" + datas[0] + ",");
+            strBuilder.Append("\"icID\":" + account[0] + ",");
             strBuilder.Append("\"TimeStamp\":" + timestamp + ",");
             strBuilder.Append("\"MD5\":\"" + MD5 + "\",");
             strBuilder.Append("\"iTable\":" + "1" + ",");
@@ -121,13 +121,13 @@ namespace JSON.GTA.Logistics.SelreLix
             try
             {
                 // Inside the try, so that no account, no label size or no numbers is reported.
-                string[] datas = Helper.GetClientAccount();
+                string[] account = Helper.GetClientAccount();
                 long timestamp = Helper.ToTimestamp();
-                string jsonstr = GetJsonStr(timestamp, datas);
+                string jsonstr = GetJsonStr(timestamp, account);
                 using (WebClient wc = new WebClient())
                 {
                     wc.Headers.Add("Content-Type", "application/x-www-form-urlencoded;charset=utf-8");
-                    var str = wc.UploadData(string.Format(Helper.printTypeUri2, Helper.DomainName), "POST", System.Text.Encoding.UTF8.GetBytes(jsonstr));
+                    var str = wc.UploadData(string.Format(Helper.printLabelUri, Helper.DomainName), "POST", System.Text.Encoding.UTF8.GetBytes(jsonstr));
                     // A PDF content type means the labels were built; any other response is parsed
                     // as a JSON error carrying ReturnValue and cMess.
                     if (wc.ResponseHeaders.GetValues("Content-Type")[0] == "application/pdf")
