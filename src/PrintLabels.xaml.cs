@@ -56,10 +56,9 @@ namespace JSON.GTA.Logistics.SelreLix
                     {
                         foreach (var item in jobject["RecList"].Value<JArray>())
                         {
-                            var temp = (JObject)item;
                             // Dictionary.Add throws on a repeated iID, which the catch below
                             // reports, returning only the entries added before it.
-                            dict.Add(temp["iID"].Value<string>(), temp["cName"].Value<string>());
+                            dict.Add(item["iID"].Value<string>(), item["cName"].Value<string>());
                         }
                     }
                     else
